@@ -402,7 +402,6 @@ namespace CalneDex {
             ControlPaint.DrawBorder(e.Graphics, Container.ClientRectangle, borderColor, 1, ButtonBorderStyle.None,
 borderColor, 1, ButtonBorderStyle.Solid,
 borderColor, 1, ButtonBorderStyle.Solid,
-borderColor, 1, ButtonBorderStyle.Solid,
 borderColor, 1, ButtonBorderStyle.Solid);
         }
         #region 组件设计器生成的代码
