@@ -341,24 +341,25 @@ namespace CalneDex {
         }
 
         private void _RichTextBox_MouseWheel(object sender, MouseEventArgs e) {
-            int index = _RichTextBox.GetCharIndexFromPosition(new Point(0, 0));
-            int current_line = _RichTextBox.GetLineFromCharIndex(index);
-            int sms = (int)(((double)Track.Height - (double)Slider.Height) / (double)多余Count * ((double)current_line));
-            if (sms <= 0) { sms = 0; }
-            if (sms >= Track.Height - Slider.Height) { sms = Track.Height - Slider.Height; }
-            if (e.Delta < 0) {
-                if (sms == richLastY) {
-                    if (richLastY != 0) {
-                        sms = Track.Height - Slider.Height + 1;
-                        richLastY = sms;
-                    }
-                }
-            }
-
-            int nowlocation = Slider.Location.Y;
-
             new Thread(delegate () {
                 this.Invoke(new MethodInvoker(() => {
+                    // Read after this handler returns, as for the ListBox, so the first visible line
+                    // already holds the wheel scroll.
+                    int index = _RichTextBox.GetCharIndexFromPosition(new Point(0, 0));
+                    int current_line = _RichTextBox.GetLineFromCharIndex(index);
+                    int sms = (int)(((double)Track.Height - (double)Slider.Height) / (double)多余Count * ((double)current_line));
+                    if (sms <= 0) { sms = 0; }
+                    if (sms >= Track.Height - Slider.Height) { sms = Track.Height - Slider.Height; }
+                    if (e.Delta < 0) {
+                        if (sms == richLastY) {
+                            if (richLastY != 0) {
+                                sms = Track.Height - Slider.Height + 1;
+                                richLastY = sms;
+                            }
+                        }
+                    }
+
+                    int nowlocation = Slider.Location.Y;
                     for (int i = 0; i < 30; i++) {
                         Slider.Location = new Point(Slider.Location.X, nowlocation + ((sms - nowlocation) / 30));
                         if (i == 29) {

@@ -114,6 +114,9 @@ namespace CalneDex.Tests {
             text.Select(text.GetFirstCharIndexFromLine(30), 0);
             text.ScrollToCaret();
             Wheel(text, -120);
+            // Windows scrolls the text only after the MouseWheel event; the thumb follows the line shown then.
+            text.Select(text.GetFirstCharIndexFromLine(35), 0);
+            text.ScrollToCaret();
             int first = text.GetLineFromCharIndex(text.GetCharIndexFromPosition(Point.Empty));
             int place = (int)((double)travel / hidden(40) * first);
             WaitFor(() => thumb.Top == place);
