@@ -162,7 +162,7 @@ namespace CalneDex {
             sliderHeight = sliderHeight < 22 ? 22 : sliderHeight;
             空余长度 = Track.Height - sliderHeight;
             单份空余长度 = 空余长度 / 多余Count;
-            bi = (double)空余长度 / Track.Height;
+            bi = 空余长度 / Track.Height;
             Slider.Size = new Size(Track.Width - 4, sliderHeight);
         }
 
@@ -177,7 +177,7 @@ namespace CalneDex {
             int lineCount = _RichTextBox.Height / (_RichTextBox.Font.Height + 3);
             多余Count = _RichTextBox.Lines.Count() - lineCount;
             多余Count = 多余Count <= 0 ? 0 : 多余Count;
-            bi = (double)多余Count / (double)(_RichTextBox.Lines.Count());
+            bi = (double)多余Count / _RichTextBox.Lines.Count();
             if (_RichTextBox.Lines.Count() == 0) {
                 bi = 0;
             }
@@ -192,7 +192,7 @@ namespace CalneDex {
             sliderHeight = sliderHeight < 22 ? 22 : sliderHeight;
             空余长度 = Track.Height - sliderHeight;
             单份空余长度 = 空余长度 / 多余Count;
-            bi = (double)空余长度 / Track.Height;
+            bi = 空余长度 / Track.Height;
             Slider.Size = new Size(Track.Width, sliderHeight);
             // After every recalculation the thumb is moved to the bottom of the track.
             Slider.Location = new Point(Slider.Location.X, Track.Height - Slider.Height);
@@ -212,7 +212,7 @@ namespace CalneDex {
             int high = (_DataGridView.Height - i) / _DataGridView.RowTemplate.Height;
             多余Count = _DataGridView.Rows.Count - high;
             多余Count = 多余Count <= 0 ? 0 : 多余Count;
-            bi = (double)多余Count / (double)(_DataGridView.Rows.Count);
+            bi = (double)多余Count / _DataGridView.Rows.Count;
             if (_DataGridView.Rows.Count == 0) {
                 bi = 0;
             }
@@ -227,7 +227,7 @@ namespace CalneDex {
             sliderHeight = sliderHeight < 22 ? 22 : sliderHeight;
             空余长度 = Track.Height - sliderHeight;
             单份空余长度 = 空余长度 / 多余Count;
-            bi = (double)空余长度 / Track.Height;
+            bi = 空余长度 / Track.Height;
             Slider.Size = new Size(Track.Width - 4, sliderHeight);
         }
 
@@ -257,11 +257,11 @@ namespace CalneDex {
                 // Maps the thumb position to a first-visible index, since 空余长度 / 单份空余长度 equals
                 // 多余Count. Example: 80 px down a 160 px travel with 80 hidden items gives index
                 // 40.
-                int Y = (int)((double)((double)Slider.Location.Y / (double)(Track.Height - Slider.Height)) * (double)空余长度 / (double)单份空余长度);
+                int Y = (int)((double)Slider.Location.Y / (Track.Height - Slider.Height) * 空余长度 / 单份空余长度);
                 if (ControlType == 0) {
                     int nowY = Track.Height - Slider.Location.Y - Slider.Height;
                     int dtY = downY - nowY;
-                    int count = (int)((double)dtY / (double)(单份空余长度));
+                    int count = (int)(dtY / 单份空余长度);
                     lineNumber = _ListBox.TopIndex;
                     // The content scrolls only after the thumb has moved at least one item's worth
                     // of pixels since the last scroll. downY is then reset to the new position.
@@ -280,7 +280,7 @@ namespace CalneDex {
                 } else if (ControlType == 1) {
                     int nowY = Track.Height - Slider.Location.Y - Slider.Height;
                     int dtY = downY - nowY;
-                    int count = (int)((double)dtY / (double)(单份空余长度));
+                    int count = (int)(dtY / 单份空余长度);
                     if (count != 0) {
                         // Scrolling works by placing a zero-length selection at the start of line
                         // Y, which discards any user selection. Any exception here is swallowed
@@ -295,7 +295,7 @@ namespace CalneDex {
                 } else if (ControlType == 2) {
                     int nowY = Track.Height - Slider.Location.Y - Slider.Height;
                     int dtY = downY - nowY;
-                    int count = (int)((double)dtY / (double)(单份空余长度));
+                    int count = (int)(dtY / 单份空余长度);
                     if (count != 0) {
                         _DataGridView.FirstDisplayedScrollingRowIndex = Y;
                         downY = Track.Height - Slider.Location.Y - Slider.Height;
@@ -321,13 +321,13 @@ namespace CalneDex {
             // 80.
             Thread thread = new Thread(new ThreadStart(()=>{
                 this.Invoke(new MethodInvoker(()=> {
-                    int location = (int)((double)(_ListBox.TopIndex) / (double)(多余Count) * ((double)Track.Height - (double)Slider.Height));
+                    int location = (int)((double)_ListBox.TopIndex / 多余Count * (Track.Height - Slider.Height));
                     int sms = location;
                     if (sms <= 0) { sms = 0; }
                     if (sms >= Track.Height - Slider.Height) { sms = Track.Height - Slider.Height; }
                     int nowlocation = Slider.Location.Y;
                     for (int i = 0; i < 30; i++) {
-                        Slider.Location = new Point(Slider.Location.X, nowlocation + (int)((sms - nowlocation) / (double)30));
+                        Slider.Location = new Point(Slider.Location.X, nowlocation + (int)((sms - nowlocation) / 30.0));
                         if (i == 29) {
                             // The last step sets the exact target, so rounding in the steps never
                             // leaves the thumb off.
@@ -347,7 +347,7 @@ namespace CalneDex {
                     // already holds the wheel scroll.
                     int index = _RichTextBox.GetCharIndexFromPosition(new Point(0, 0));
                     int current_line = _RichTextBox.GetLineFromCharIndex(index);
-                    int sms = (int)(((double)Track.Height - (double)Slider.Height) / (double)多余Count * ((double)current_line));
+                    int sms = (int)((double)(Track.Height - Slider.Height) / 多余Count * current_line);
                     if (sms <= 0) { sms = 0; }
                     if (sms >= Track.Height - Slider.Height) { sms = Track.Height - Slider.Height; }
                     if (e.Delta < 0) {
@@ -377,13 +377,13 @@ namespace CalneDex {
                 Thread.Sleep(10);
                 this.Invoke(new MethodInvoker(()=> {
                     int index = _DataGridView.FirstDisplayedScrollingRowIndex;
-                    int sms = (int)((double)(index) / (double)(多余Count) * ((double)Track.Height - (double)Slider.Height));
+                    int sms = (int)((double)index / 多余Count * (Track.Height - Slider.Height));
                     int location = sms;
                     if (location <= 0) { location = 0; }
                     if (location >= Track.Height - Slider.Height) { location = Track.Height - Slider.Height; }
                     int nowlocation = Slider.Location.Y;
                     for (int i = 0; i < 30; i++) {
-                        Slider.Location = new Point(Slider.Location.X, nowlocation + (int)((location - nowlocation) / (double)30));
+                        Slider.Location = new Point(Slider.Location.X, nowlocation + (int)((location - nowlocation) / 30.0));
                         if (i == 29) {
                             Slider.Location = new Point(Slider.Location.X, location);
                         }
