@@ -322,16 +322,15 @@ namespace CalneDex {
             Thread thread = new Thread(new ThreadStart(()=>{
                 this.Invoke(new MethodInvoker(()=> {
                     int location = (int)((double)_ListBox.TopIndex / 多余Count * (Track.Height - Slider.Height));
-                    int sms = location;
-                    if (sms <= 0) { sms = 0; }
-                    if (sms >= Track.Height - Slider.Height) { sms = Track.Height - Slider.Height; }
+                    if (location <= 0) { location = 0; }
+                    if (location >= Track.Height - Slider.Height) { location = Track.Height - Slider.Height; }
                     int nowlocation = Slider.Location.Y;
                     for (int i = 0; i < 30; i++) {
-                        Slider.Location = new Point(Slider.Location.X, nowlocation + (int)((sms - nowlocation) / 30.0));
+                        Slider.Location = new Point(Slider.Location.X, nowlocation + (int)((location - nowlocation) / 30.0));
                         if (i == 29) {
                             // The last step sets the exact target, so rounding in the steps never
                             // leaves the thumb off.
-                            Slider.Location = new Point(Slider.Location.X, sms);
+                            Slider.Location = new Point(Slider.Location.X, location);
                         }
                         Thread.Sleep(1);
                     }
@@ -347,23 +346,23 @@ namespace CalneDex {
                     // already holds the wheel scroll.
                     int index = _RichTextBox.GetCharIndexFromPosition(new Point(0, 0));
                     int current_line = _RichTextBox.GetLineFromCharIndex(index);
-                    int sms = (int)((double)(Track.Height - Slider.Height) / 多余Count * current_line);
-                    if (sms <= 0) { sms = 0; }
-                    if (sms >= Track.Height - Slider.Height) { sms = Track.Height - Slider.Height; }
+                    int location = (int)((double)(Track.Height - Slider.Height) / 多余Count * current_line);
+                    if (location <= 0) { location = 0; }
+                    if (location >= Track.Height - Slider.Height) { location = Track.Height - Slider.Height; }
                     if (e.Delta < 0) {
-                        if (sms == richLastY) {
+                        if (location == richLastY) {
                             if (richLastY != 0) {
-                                sms = Track.Height - Slider.Height + 1;
-                                richLastY = sms;
+                                location = Track.Height - Slider.Height + 1;
+                                richLastY = location;
                             }
                         }
                     }
 
                     int nowlocation = Slider.Location.Y;
                     for (int i = 0; i < 30; i++) {
-                        Slider.Location = new Point(Slider.Location.X, nowlocation + ((sms - nowlocation) / 30));
+                        Slider.Location = new Point(Slider.Location.X, nowlocation + ((location - nowlocation) / 30));
                         if (i == 29) {
-                            Slider.Location = new Point(Slider.Location.X, sms);
+                            Slider.Location = new Point(Slider.Location.X, location);
                         }
                     }
                 }));
@@ -377,8 +376,7 @@ namespace CalneDex {
                 Thread.Sleep(10);
                 this.Invoke(new MethodInvoker(()=> {
                     int index = _DataGridView.FirstDisplayedScrollingRowIndex;
-                    int sms = (int)((double)index / 多余Count * (Track.Height - Slider.Height));
-                    int location = sms;
+                    int location = (int)((double)index / 多余Count * (Track.Height - Slider.Height));
                     if (location <= 0) { location = 0; }
                     if (location >= Track.Height - Slider.Height) { location = Track.Height - Slider.Height; }
                     int nowlocation = Slider.Location.Y;
