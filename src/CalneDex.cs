@@ -70,18 +70,18 @@ namespace CalneDex {
             Slider.Size = new Size(Track.Width, Slider.Height);
             if (_ListBox != null) {
                 ControlType = 0;
-                caculateSliderHeight();
+                calculateListBoxSliderHeight();
                 _ListBox.MouseWheel += _ListBox_MouseWheel;
             } else
             if (_RichTextBox != null) {
                 ControlType = 1;
-                caculateSliderHeight2();
+                calculateRichTextBoxSliderHeight();
                 _RichTextBox.MouseWheel += _RichTextBox_MouseWheel;
                 _RichTextBox.TextChanged += _RichTextBox_TextChanged;
             } else
             if (_DataGridView != null) {
                 ControlType = 2;
-                caculateSliderHeight3();
+                calculateDataGridViewSliderHeight();
                 _DataGridView.MouseWheel += _DataGridView_MouseWheel;
                 _DataGridView.RowsAdded += _DataGridView_RowsAdded;
                 _DataGridView.RowsRemoved += _DataGridView_RowsRemoved;
@@ -102,7 +102,7 @@ namespace CalneDex {
         //请手动监控Listview或Textbox的内容变化，然后调用此方法 例_DataGridView.DataSource = new List<string>();后请调用hslider1.recheck();
         public void recheck() {
             if (ControlType == 0) {
-                caculateSliderHeight();
+                calculateListBoxSliderHeight();
                 // When content shrinks the thumb may grow, so it is pulled back to keep its bottom
                 // inside the track.
                 if (Slider.Location.Y > Track.Height - Slider.Height) {
@@ -110,13 +110,13 @@ namespace CalneDex {
                 }
             }
             if (ControlType == 1) {
-                caculateSliderHeight2();
+                calculateRichTextBoxSliderHeight();
                 if (Slider.Location.Y > Track.Height - Slider.Height) {
                     Slider.Location = new Point(Slider.Location.X, Track.Height - Slider.Height);
                 }
             }
             if (ControlType == 2) {
-                caculateSliderHeight3();
+                calculateDataGridViewSliderHeight();
                 if (Slider.Location.Y > Track.Height - Slider.Height) {
                     Slider.Location = new Point(Slider.Location.X, Track.Height - Slider.Height);
                 }
@@ -134,7 +134,7 @@ namespace CalneDex {
         /// thumb height is the visible share of the track. Example: 100 items, 20 visible,
         /// Track.Height 200 gives 多余Count 80, bi 0.8 and a thumb of 40 px.
         /// </summary>
-        private void caculateSliderHeight() {
+        private void calculateListBoxSliderHeight() {
             Height = _ListBox.Height - 2;
             Width = 17;
             Location = new Point(_ListBox.Location.X + _ListBox.Width - 18, _ListBox.Location.Y + 1);
@@ -166,7 +166,7 @@ namespace CalneDex {
             Slider.Size = new Size(Track.Width - 4, sliderHeight);
         }
 
-        private void caculateSliderHeight2() {
+        private void calculateRichTextBoxSliderHeight() {
             Height = _RichTextBox.Height + 1;
             Width = 17;
             Track.Height = Height;
@@ -197,7 +197,7 @@ namespace CalneDex {
             // After every recalculation the thumb is moved to the bottom of the track.
             Slider.Location = new Point(Slider.Location.X, Track.Height - Slider.Height);
         }
-        private void caculateSliderHeight3() {
+        private void calculateDataGridViewSliderHeight() {
             Height = _DataGridView.Height;
             Width = 17;
             Location = new Point(_DataGridView.Location.X + _DataGridView.Width - 17, _DataGridView.Location.Y);
