@@ -257,7 +257,7 @@ namespace CalneDex {
                 // Maps the thumb position to a first-visible index, since 空余长度 / 单份空余长度 equals
                 // 多余Count. Example: 80 px down a 160 px travel with 80 hidden items gives index
                 // 40.
-                int Y = (int)((double)Slider.Location.Y / (Track.Height - Slider.Height) * 空余长度 / 单份空余长度);
+                int index = (int)((double)Slider.Location.Y / (Track.Height - Slider.Height) * 空余长度 / 单份空余长度);
                 if (ControlType == 0) {
                     int nowY = Track.Height - Slider.Location.Y - Slider.Height;
                     int dtY = downY - nowY;
@@ -266,7 +266,7 @@ namespace CalneDex {
                     // The content scrolls only after the thumb has moved at least one item's worth
                     // of pixels since the last scroll. downY is then reset to the new position.
                     if (count != 0) {
-                        _ListBox.TopIndex = Y;
+                        _ListBox.TopIndex = index;
                         downY = Track.Height - Slider.Location.Y - Slider.Height;
                     }
                     // The ends snap exactly to the last and first index, because the truncated
@@ -283,10 +283,10 @@ namespace CalneDex {
                     int count = (int)(dtY / 单份空余长度);
                     if (count != 0) {
                         // Scrolling works by placing a zero-length selection at the start of line
-                        // Y, which discards any user selection. Any exception here is swallowed
+                        // index, which discards any user selection. Any exception here is swallowed
                         // and leaves the text where it is.
                         try {
-                            _RichTextBox.SelectionStart = _RichTextBox.GetFirstCharIndexFromLine(Y);
+                            _RichTextBox.SelectionStart = _RichTextBox.GetFirstCharIndexFromLine(index);
                             _RichTextBox.SelectionLength = 0;
                             _RichTextBox.ScrollToCaret();
                             downY = Track.Height - Slider.Location.Y - Slider.Height;
@@ -297,7 +297,7 @@ namespace CalneDex {
                     int dtY = downY - nowY;
                     int count = (int)(dtY / 单份空余长度);
                     if (count != 0) {
-                        _DataGridView.FirstDisplayedScrollingRowIndex = Y;
+                        _DataGridView.FirstDisplayedScrollingRowIndex = index;
                         downY = Track.Height - Slider.Location.Y - Slider.Height;
                     }
                     if (Slider.Location.Y == Track.Height - Slider.Height) {
